@@ -1,0 +1,11 @@
+using System;
+
+namespace ZoomLa.BLL
+{
+    /// <summary>
+    /// 内容
+    /// </summary>
+    public class B_Content
+    {
+    }
+}
