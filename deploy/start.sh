@@ -11,7 +11,7 @@ gcc -shared -fPIC -o stubs/kernel32/libkernel32.so stubs/kernel32/kernel32.c
 pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
 psql_admin() { runuser -u postgres -- psql -qtAc "$1"; }
 [ "$(psql_admin "select 1 from pg_roles where rolname='wxsite'")" = 1 ] || psql_admin "create role wxsite login password 'wxsite'"
-[ "$(psql_admin "select 1 from pg_database where datname='wxsite'")" = 1 ] || psql_admin "create database wxsite owner wxsite"
+[ "$(psql_admin "select 1 from pg_database where datname='wxsite'")" = 1 ] || psql_admin "create database wxsite owner wxsite encoding 'UTF8' template template0"
 PGPASSWORD=wxsite PGOPTIONS=--client-min-messages=warning psql -h 127.0.0.1 -U wxsite -d wxsite -q -v ON_ERROR_STOP=1 -f db/schema.sql
 
 # fastcgi-mono-server4：kernel32替身在LD_LIBRARY_PATH上，天气请求经http_proxy到替身
