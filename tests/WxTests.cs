@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -8,7 +9,7 @@ using System.Text;
 using System.Xml.Linq;
 using Xunit;
 
-// 存档文件名以秒计，测试依次运行
+// 有的测试临时改站点数据库或citycode.ini，测试依次运行
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
@@ -29,18 +30,31 @@ public class WxTests
 
     static string Get(string url) => Http.GetStringAsync(Site + url).Result;
 
-    static HttpResponseMessage Post(string msgType, string fields, string from = "user1")
+    static readonly string Signed = "?signature=" + Sign(Config.Descendants("WxToken").Single().Value, "1700000000", "42") + "&timestamp=1700000000&nonce=42";
+
+    static HttpResponseMessage Post(string msgType, string fields, string from = "user1", string query = null)
     {
         string xml = "<xml><ToUserName><![CDATA[gh_site]]></ToUserName><FromUserName><![CDATA[" + from + "]]></FromUserName><CreateTime>1700000000</CreateTime>"
             + "<MsgType><![CDATA[" + msgType + "]]></MsgType>" + fields + "<MsgId>1234567890</MsgId></xml>";
-        return Http.PostAsync(Site + "belriMex/wx.aspx", new StringContent(xml, Encoding.UTF8, "text/xml")).Result;
+        return Http.PostAsync(Site + "belriMex/wx.aspx" + (query ?? Signed), new StringContent(xml, Encoding.UTF8, "text/xml")).Result;
     }
 
     static XElement Reply(string msgType, string fields) => XElement.Parse(Post(msgType, fields).Content.ReadAsStringAsync().Result);
 
     static XElement Text(string content) => Reply("text", "<Content><![CDATA[" + content + "]]></Content>");
 
-    static string[] Titles(XElement reply) => reply.Descendants("item").Select(i => (string)i.Element("Title")).ToArray();
+    static XElement Location(string label) => Reply("location", "<Location_X>28.68</Location_X><Location_Y>115.89</Location_Y><Scale>15</Scale><Label><![CDATA[" + label + "]]></Label>");
+
+    // Articles只含item元素
+    static string[] Titles(XElement reply) => reply.Elements("Articles").Nodes().Cast<XElement>().Select(i => (string)i.Element("Title")).ToArray();
+
+    // 临时改站点数据库
+    static void Psql(string sql)
+    {
+        ProcessStartInfo psql = new ProcessStartInfo("psql") { ArgumentList = { "-h", "127.0.0.1", "-U", "wxsite", "-d", "wxsite", "-qc", sql } };
+        psql.Environment["PGPASSWORD"] = "wxsite";
+        Process.Start(psql).WaitForExit();
+    }
 
     // 图文的各标题，或文本的内容
     static string Answer(XElement reply) => string.Join("|", Titles(reply)) + (string)reply.Element("Content");
@@ -52,6 +66,14 @@ public class WxTests
     {
         string signature = right ? Sign(Config.Descendants("WxToken").Single().Value, "1700000000", "42") : "0000";
         Assert.Equal(expected, Get("belriMex/wx.aspx?signature=" + signature + "&timestamp=1700000000&nonce=42&echostr=hello123"));
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("?signature=0000&timestamp=1700000000&nonce=42")]
+    public void UnsignedMessagesAreNotAnswered(string query)
+    {
+        Assert.Equal("", Post("text", "<Content><![CDATA[帮助]]></Content>", "user1", query).Content.ReadAsStringAsync().Result);
     }
 
     [Theory]
@@ -72,6 +94,12 @@ public class WxTests
     public void FunctionBindingsAnswerTheNodesContent(string keyword, string expected)
     {
         Assert.Equal(expected, Answer(Text(keyword)));
+    }
+
+    [Fact]
+    public void PhotoItemsLinkTheirPage()
+    {
+        Assert.Equal(Site + "class_1/NodeElite.aspx?ID=4", (string)Text("图片").Descendants("Url").Single());
     }
 
     [Fact]
@@ -100,7 +128,9 @@ public class WxTests
     [Fact]
     public void TextSearchesPublishedArticles()
     {
-        Assert.Equal(new[] { "滕王阁夜景开放" }, Titles(Text("滕王阁")));
+        XElement news = Text("滕王阁");
+        Assert.Equal(new[] { "滕王阁夜景开放" }, Titles(news));
+        Assert.Equal(Site + "class_2/NodeElite.aspx?ID=1", (string)news.Descendants("Url").Single());
     }
 
     [Fact]
@@ -119,6 +149,21 @@ public class WxTests
     }
 
     [Fact]
+    public void WeatherThatCannotBeFetchedAnswersEmptyText()
+    {
+        string ini = Root + "Config/citycode.ini", saved = File.ReadAllText(ini);
+        File.AppendAllText(ini, "上海=101020100\n");
+        try
+        {
+            Assert.Equal("", (string)Text("上海天气").Element("Content"));
+        }
+        finally
+        {
+            File.WriteAllText(ini, saved);
+        }
+    }
+
+    [Fact]
     public void ImageGetsTheSiteAsNews()
     {
         XElement item = Reply("image", "<PicUrl><![CDATA[http://127.0.0.1/a.jpg]]></PicUrl><MediaId><![CDATA[m1]]></MediaId>").Descendants("item").Single();
@@ -128,11 +173,24 @@ public class WxTests
 
     [Theory]
     [InlineData("中国江西省南昌市东湖区八一大道", "瓦罐汤馆")]
-    [InlineData("中国广东省广州市天河区", "南昌微站您的位置中国广东省广州市天河区,暂无相关信息")]
+    [InlineData("中国广东省广州市天河区,体育西路", "南昌微站您的位置中国广东省广州市天河区,体育西路,暂无相关信息")]
     public void LocationFindsContentInTheUsersCity(string label, string expected)
     {
-        string fields = "<Location_X>28.68</Location_X><Location_Y>115.89</Location_Y><Scale>15</Scale><Label><![CDATA[" + label + "]]></Label>";
-        Assert.Equal(expected, Answer(Reply("location", fields)));
+        Assert.Equal(expected, Answer(Location(label)));
+    }
+
+    [Fact]
+    public void LocationWithoutARuleAnswersNoInformation()
+    {
+        Psql("UPDATE ZL_wxMsg SET Type=2 WHERE GetType='location'");
+        try
+        {
+            Assert.EndsWith(",暂无相关信息", (string)Location("中国江西省南昌市").Element("Content"));
+        }
+        finally
+        {
+            Psql("UPDATE ZL_wxMsg SET Type=1 WHERE GetType='location'");
+        }
     }
 
     [Fact]
@@ -145,5 +203,13 @@ public class WxTests
             .Select(File.ReadAllText).Where(x => x.Contains(from)).ToArray();
         Assert.Equal(2, saved.Length);
         Assert.Contains(saved, x => x.Contains("查看最新文章"));
+    }
+
+    [Fact]
+    public void UnhandledMessagesGetAnEmptyAnswer()
+    {
+        HttpResponseMessage response = Post("voice", "<MediaId><![CDATA[m1]]></MediaId><Format><![CDATA[amr]]></Format>");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("", response.Content.ReadAsStringAsync().Result);
     }
 }

@@ -35,9 +35,9 @@ string val, string filePath);
             B_Node bnode = new B_Node();
             B_Content bcontent = new B_Content();
 
-            if (!string.IsNullOrEmpty(Request["signature"]))
+            if (string.IsNullOrEmpty(Request["signature"]) || !Checktoken())
             {
-                Checktoken();
+                return;
             }
             #region 消息
             string postStr = "";
@@ -62,13 +62,13 @@ string val, string filePath);
                                 int count = xmlnode.Count;
                                 for (int i = 0; i < count; i++)
                                 {
-                                    sb.AppendFormat("{0},", xmlnode.Item(i).InnerText);
+                                    sb.AppendFormat("{0}\u0001", xmlnode.Item(i).InnerText);
                                 }
                             }
                             else
                             {
                                 string value = newsItemNode.InnerText;
-                                sb.AppendFormat("{0},", value);
+                                sb.AppendFormat("{0}\u0001", value);
                             }
 
                         }
@@ -76,7 +76,7 @@ string val, string filePath);
                     }
                 }
 
-                postStr = sb.ToString().TrimEnd(',');
+                postStr = sb.ToString().TrimEnd('\u0001');
             }
             catch (Exception)
             {
@@ -89,7 +89,7 @@ string val, string filePath);
                      *  [0]  [1]  [2]     [3]    [4]
                      * 开发者微信用户账号,用户账号，创建时间，消息类型，消息内容
                      * */
-                string[] Splitcode = postStr.Split(',');
+                string[] Splitcode = postStr.Split('\u0001');
                 string title = "";
                 string neirong;
                 int size = 0;
@@ -105,7 +105,7 @@ string val, string filePath);
                     #region 自定义回复
                     XmlDocument xmlDoc = new XmlDocument();
                     string xmlstr = "";
-                    Int64 CreateTime = System.DateTime.Now.Ticks;
+                    Int64 CreateTime = System.DateTimeOffset.Now.ToUnixTimeSeconds();
                     /// 1.精确查询
                     DataTable keyword = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 3);//数据库中内容搜索
                     wx = wx = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 0);//添加拿到数据库中表的内容
@@ -131,12 +131,12 @@ string val, string filePath);
                                     {
                                         picurl = SiteConfig.SiteInfo.SiteUrl + SiteConfig.SiteInfo.LogoUrl;
                                     }
-                                    stringBuilder = stringBuilder + "\"<item>\" + " +
-                                         " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                         " + \"<Description><![CDATA[" + description + "]]></Description>\" + " +
-                                         " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                         "+   \"<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodePage.aspx]]></Url>\" + " +
-                                             " \"</item>\"+";
+                                    stringBuilder = stringBuilder + "<item>" +
+                                         "<Title><![CDATA[" + title + "]]></Title>" +
+                                         "<Description><![CDATA[" + description + "]]></Description>" +
+                                         "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                         "<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodePage.aspx]]></Url>" +
+                                             "</item>";
                                 }
                                 text = stringBuilder;
 
@@ -166,12 +166,12 @@ string val, string filePath);
                                     {
                                         picurl = SiteConfig.SiteInfo.SiteUrl + "/uploadfiles/" + picurl;
                                     }
-                                    stringBuilder = stringBuilder + "\"<item>\" + " +
-                                         " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                         " + \"<Description><![CDATA[" + p + "]]></Description>\" + " +
-                                         " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                         "+   \"<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodeElite.aspx?ID=" + classid + "]]></Url>\" + " +
-                                             " \"</item>\"+";
+                                    stringBuilder = stringBuilder + "<item>" +
+                                         "<Title><![CDATA[" + title + "]]></Title>" +
+                                         "<Description><![CDATA[" + p + "]]></Description>" +
+                                         "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                         "<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodeElite.aspx?ID=" + classid + "]]></Url>" +
+                                             "</item>";
                                 }
 
                                 text = stringBuilder;
@@ -201,12 +201,12 @@ string val, string filePath);
                                     {
                                         picurl = SiteConfig.SiteInfo.SiteUrl + "/uploadfiles/" + picurl;
                                     }
-                                    stringBuilder = stringBuilder + "\"<item>\" + " +
-                                         " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                         " + \"<Description><![CDATA[" + p + "]]></Description>\" + " +
-                                         " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                         "+   \"<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_/" + nodeid + "/NodeElite.aspx?ID=" + classid + "]]></Url>\" + " +
-                                             " \"</item>\"+";
+                                    stringBuilder = stringBuilder + "<item>" +
+                                         "<Title><![CDATA[" + title + "]]></Title>" +
+                                         "<Description><![CDATA[" + p + "]]></Description>" +
+                                         "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                         "<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodeElite.aspx?ID=" + classid + "]]></Url>" +
+                                             "</item>";
                                 }
                                 text = stringBuilder;
 
@@ -243,12 +243,12 @@ string val, string filePath);
                                 }
 
 
-                                stringBuilder = stringBuilder + "\"<item>\" + " +
-                                     " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                     " + \"<Description><![CDATA[" + description + "]]></Description>\" + " +
-                                     " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                     "+   \"<Url><![CDATA[" + val3 + "]]></Url>\" + " +
-                                         " \"</item>\"+";
+                                stringBuilder = stringBuilder + "<item>" +
+                                     "<Title><![CDATA[" + title + "]]></Title>" +
+                                     "<Description><![CDATA[" + description + "]]></Description>" +
+                                     "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                     "<Url><![CDATA[" + val3 + "]]></Url>" +
+                                         "</item>";
                             }
                             text = stringBuilder;
                             xmlstr = "<xml><ToUserName><![CDATA[" + Splitcode[1] + "]]></ToUserName><FromUserName><![CDATA[" + Splitcode[0] + "]]></FromUserName><CreateTime>" + CreateTime + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>" + size + "</ArticleCount> <Articles>" + text + "</Articles><FuncFlag>1</FuncFlag></xml>";
@@ -302,6 +302,7 @@ string val, string filePath);
                                     picurl = article.Rows[i]["Pic"].ToString();
                                     title = article.Rows[i]["Title"].ToString();
                                     classid = DataConverter.CLng(article.Rows[i]["GeneralID"].ToString());
+                                    nodeid = DataConverter.CLng(article.Rows[i]["NodeID"].ToString());
                                     if (picurl == "")
                                     {
                                         picurl = SiteConfig.SiteInfo.SiteUrl + SiteConfig.SiteInfo.LogoUrl;
@@ -310,12 +311,12 @@ string val, string filePath);
                                     {
                                         picurl = SiteConfig.SiteInfo.SiteUrl + "/uploadfiles/" + picurl;
                                     }
-                                    stringBuilder = stringBuilder + "\"<item>\" + " +
-                                         " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                         " + \"<Description><![CDATA[" + p + "]]></Description>\" + " +
-                                         " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                         "+   \"<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/Class_/" + nodeid + "/NodeElite.aspx?ID=" + classid + ".aspx]]></Url>\" + " +
-                                             " \"</item>\"+";
+                                    stringBuilder = stringBuilder + "<item>" +
+                                         "<Title><![CDATA[" + title + "]]></Title>" +
+                                         "<Description><![CDATA[" + p + "]]></Description>" +
+                                         "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                         "<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/class_" + nodeid + "/NodeElite.aspx?ID=" + classid + "]]></Url>" +
+                                             "</item>";
                                 }
                                 text = stringBuilder;
                                 xmlstr = "<xml><ToUserName><![CDATA[" + Splitcode[1] + "]]></ToUserName><FromUserName><![CDATA[" + Splitcode[0] + "]]></FromUserName><CreateTime>" + CreateTime + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>" + size + "</ArticleCount> <Articles>" + text + "</Articles><FuncFlag>1</FuncFlag></xml>";
@@ -352,7 +353,7 @@ string val, string filePath);
                             #region 位置处理
                             string sql;
                             DataTable node = wxmsg.Sel("GetType='location' And Type=1", "");
-                            if (node.Rows[0]["Title"].ToString() == "LBS")
+                            if (node.Rows.Count > 0 && node.Rows[0]["Title"].ToString() == "LBS")
                             {
                                 try
                                 {
@@ -391,12 +392,12 @@ string val, string filePath);
                                             {
                                                 picurl = SiteConfig.SiteInfo.SiteUrl + "/uploadfiles/" + picurl;
                                             }
-                                            stringBuilder = stringBuilder + "\"<item>\" + " +
-                                                 " \"<Title><![CDATA[" + title + "]]></Title> \"" +
-                                                 " + \"<Description><![CDATA[" + p + "]]></Description>\" + " +
-                                                 " \"<PicUrl><![CDATA[" + picurl + "]]></PicUrl>\" " +
-                                                 "+   \"<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/Item/" + nodeid + ".aspx]]></Url>\" + " +
-                                                     " \"</item>\"+";
+                                            stringBuilder = stringBuilder + "<item>" +
+                                                 "<Title><![CDATA[" + title + "]]></Title>" +
+                                                 "<Description><![CDATA[" + p + "]]></Description>" +
+                                                 "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
+                                                 "<Url><![CDATA[" + SiteConfig.SiteInfo.SiteUrl + "/Item/" + nodeid + ".aspx]]></Url>" +
+                                                     "</item>";
                                         }
                                         text = stringBuilder;
                                         xmlstr = "<xml><ToUserName><![CDATA[" + Splitcode[1] + "]]></ToUserName><FromUserName><![CDATA[" + Splitcode[0] + "]]></FromUserName><CreateTime>" + CreateTime + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>" + size + "</ArticleCount> <Articles>" + text + "</Articles><FuncFlag>1</FuncFlag></xml>";
@@ -424,10 +425,13 @@ string val, string filePath);
                         #endregion
                     }
                     Response.Write(xmlstr);
+                    if (xmlstr == "")
+                    {
+                        return;
+                    }
                     xmlDoc.LoadXml(xmlstr);
                     #region 存在文件夹
-                    string str = "H" + System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString()
-                        + System.DateTime.Now.Hour.ToString() + System.DateTime.Now.Minute.ToString() + System.DateTime.Now.Second.ToString();
+                    string str = "H" + System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
 
                     string wxbase = Path.GetFullPath(System.AppDomain.CurrentDomain.BaseDirectory + "\\\\UploadFiles\\weixin\\");
                     string wxfolder = Path.GetFullPath(wxbase + Splitcode[3] + "\\");
@@ -438,8 +442,7 @@ string val, string filePath);
                             Directory.CreateDirectory(wxfolder);
                         }
                         xmlDoc.Save(wxfolder + str + ".xml");
-                        string fileName = System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString()
-                            + System.DateTime.Now.Hour.ToString() + System.DateTime.Now.Minute.ToString() + System.DateTime.Now.Second.ToString();
+                        string fileName = System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
 
                         doc1.Save(wxfolder + fileName + ".xml");
                     }
@@ -449,7 +452,7 @@ string val, string filePath);
             }
         }
         //微信验证部分
-        protected void Checktoken()
+        protected bool Checktoken()
         {
             string token = SiteConfig.SiteOption.WxToken;
             string timestamp = Request["timestamp"];
@@ -464,7 +467,9 @@ string val, string filePath);
             if (tmpStr == signature)
             {
                 Response.Write(Request["echostr"]);
+                return true;
             }
+            return false;
         }
         /// <summary>
         /// 获取天气
@@ -522,6 +527,10 @@ string val, string filePath);
             string ss1;
             string a = str.Replace("{\"weatherinfo\":{", "").Replace("}}", "").Replace("\"", "").Replace("\"", "").Replace("\"", "");
             string[] s = a.Split(new Char[] { ',' });
+            if (s.Length < 81)
+            {
+                return "";
+            }
             s[0] = s[0].Replace("city:", "城市:");
             s[19] = s[19].Replace("weather1:", "今天:");
             s[7] = s[7].Replace("temp1:", "");
