@@ -64,8 +64,8 @@ public class WxTests
     [InlineData(false, "")]
     public void HandshakeEchoesOnlyForTheRightSignature(bool right, string expected)
     {
-        string signature = right ? Sign(Config.Descendants("WxToken").Single().Value, "1700000000", "42") : "0000";
-        Assert.Equal(expected, Get("belriMex/wx.aspx?signature=" + signature + "&timestamp=1700000000&nonce=42&echostr=hello123"));
+        string query = right ? Signed : "?signature=0000&timestamp=1700000000&nonce=42";
+        Assert.Equal(expected, Get("belriMex/wx.aspx" + query + "&echostr=hello123"));
     }
 
     [Theory]
