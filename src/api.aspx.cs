@@ -19,12 +19,11 @@ public partial class Api : System.Web.UI.Page
 
     private void GetResult()
     {
-        string signature = Request["token"];
+        string token = Request["token"];
         string timestamp = Request["timestamp"];
         string nonce = Request["nonce"];
         string signatureValue = Request["signature"];
-        string echostr = Request["echostr"];
-        string[] ArrTmp ={ signature, timestamp, nonce };
+        string[] ArrTmp ={ token, timestamp, nonce };
         string tmpStr;
         Array.Sort(ArrTmp);    //字典排序   
         tmpStr = string.Join("", ArrTmp);
