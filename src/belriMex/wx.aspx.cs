@@ -33,7 +33,6 @@ string val, string filePath);
             DataTable wx = new DataTable();
 
             B_Node bnode = new B_Node();
-            B_Content bcontent = new B_Content();
 
             if (string.IsNullOrEmpty(Request["signature"]) || !Checktoken())
             {
@@ -108,7 +107,7 @@ string val, string filePath);
                     Int64 CreateTime = System.DateTimeOffset.Now.ToUnixTimeSeconds();
                     /// 1.精确查询
                     DataTable keyword = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 3);//数据库中内容搜索
-                    wx = wx = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 0);//添加拿到数据库中表的内容
+                    wx = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 0);//添加拿到数据库中表的内容
 
                     DataTable deafaul = wxmsg.SelByTKT(Splitcode[3], Splitcode[4], 1);
 
@@ -466,7 +465,7 @@ string val, string filePath);
             tmpStr = tmpStr.ToLower();
             if (tmpStr == signature)
             {
-                Response.Write(Request["echostr"]);
+                Response.Write(echostr);
                 return true;
             }
             return false;
