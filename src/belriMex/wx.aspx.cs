@@ -235,7 +235,7 @@ string val, string filePath);
                                 title = keyword.Rows[i]["Title"].ToString();
                                 description = keyword.Rows[i]["Content"].ToString();
                                 picurl = SiteConfig.SiteInfo.SiteUrl + "/uploadfiles/" + keyword.Rows[i]["ObjUrl"].ToString();
-                                string val3 = keyword.Rows[i]["LinkUrl"].ToString();
+                                string linkUrl = keyword.Rows[i]["LinkUrl"].ToString();
                                 if (keyword.Rows[i]["ObjUrl"].ToString() == "")
                                 {
                                     picurl = SiteConfig.SiteInfo.SiteUrl + SiteConfig.SiteInfo.LogoUrl;
@@ -246,7 +246,7 @@ string val, string filePath);
                                      "<Title><![CDATA[" + title + "]]></Title>" +
                                      "<Description><![CDATA[" + description + "]]></Description>" +
                                      "<PicUrl><![CDATA[" + picurl + "]]></PicUrl>" +
-                                     "<Url><![CDATA[" + val3 + "]]></Url>" +
+                                     "<Url><![CDATA[" + linkUrl + "]]></Url>" +
                                          "</item>";
                             }
                             text = stringBuilder;
@@ -430,7 +430,7 @@ string val, string filePath);
                     }
                     xmlDoc.LoadXml(xmlstr);
                     #region 存在文件夹
-                    string str = "H" + System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
+                    string replyName = "H" + System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
 
                     string wxbase = Path.GetFullPath(System.AppDomain.CurrentDomain.BaseDirectory + "\\\\UploadFiles\\weixin\\");
                     string wxfolder = Path.GetFullPath(wxbase + Splitcode[3] + "\\");
@@ -440,7 +440,7 @@ string val, string filePath);
                         {
                             Directory.CreateDirectory(wxfolder);
                         }
-                        xmlDoc.Save(wxfolder + str + ".xml");
+                        xmlDoc.Save(wxfolder + replyName + ".xml");
                         string fileName = System.DateTime.Now.ToString("yyyyMMddHHmmssfffffff");
 
                         doc1.Save(wxfolder + fileName + ".xml");
